@@ -1,0 +1,8 @@
+namespace EVVELIA
+{
+    public enum ModeType
+    {
+        normal,
+        performance
+    }
+}
