@@ -295,7 +295,7 @@ namespace EVVELIA
 
                 // Scaled by 1000 to match the firmware units read back at bytes 8-11. For example,
                 // 45 becomes 45000 = 0xAFC8, sent as C8 AF 00 00.
-                x = (int)myCPUData.Current_PL1 * 1000;
+                x = (int)(myCPUData.Current_PL1 * 1000);
                 XMP_Buffer[192] = Convert.ToByte(x & 0xff);
                 XMP_Buffer[193] = Convert.ToByte((x >> 8) & 0xff);
                 XMP_Buffer[194] = Convert.ToByte((x >> 16) & 0xff);
@@ -303,7 +303,7 @@ namespace EVVELIA
                 // Each power value is followed by a flag byte set to 1.
                 XMP_Buffer[196] = 1;
 
-                x = (int)myCPUData.Current_PL2 * 1000;
+                x = (int)(myCPUData.Current_PL2 * 1000);
                 XMP_Buffer[197] = Convert.ToByte(x & 0xff);
                 XMP_Buffer[198] = Convert.ToByte((x >> 8) & 0xff);
                 XMP_Buffer[199] = Convert.ToByte((x >> 16) & 0xff);
@@ -325,7 +325,7 @@ namespace EVVELIA
                 if (myCPUData.Current_Voltage_mode)
                 {
                     XMP_Buffer[213] = 1;
-                    x = (int)myCPUData.Current_Voltage_override * 1000;
+                    x = (int)(myCPUData.Current_Voltage_override * 1000);
                     XMP_Buffer[214] = Convert.ToByte(x & 0xff);
                     XMP_Buffer[215] = Convert.ToByte((x >> 8) & 0xff);
 
@@ -680,8 +680,7 @@ namespace EVVELIA
                     value2 = Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "PL1", "null").ToString();
                     if (value2 == "null")
                     {
-                        // Integer division happens before the cast, so 41500 gives 41.
-                        current = (decimal)(Global.XTUInfo.myCPUData.PL1_Default / 1000);
+                        current = (decimal)Global.XTUInfo.myCPUData.PL1_Default / 1000;
                         Write_XTU(48, current);
                         x = x + "PL1=" + current + "\n";
                     }
