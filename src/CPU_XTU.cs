@@ -404,7 +404,7 @@ namespace EVVELIA
 
                         // With several modules, the manufacturer of the last counted one is kept.
                         MyGarneliaMemory.Manufacturer = (string)mo["Manufacturer"]; //厂房                         
-                        int Speed = Convert.ToInt32(mo["Speed"].ToString());
+                        int Speed = Convert.ToInt32(mo["Speed"]);
                         if (Speed >= MyGarneliaMemory.Speed)
                             MyGarneliaMemory.Speed = Speed;    //频率
                     }
@@ -413,7 +413,7 @@ namespace EVVELIA
             catch
             {
             }
-            // Stays 0 when no module counts, and Read_XTU_INFO divides by this value.
+            // Stays 0 when no module counts, and Read_XTU_INFO then shows a usage of 0.
             MyGarneliaMemory.Capacity = (total_size);
             // Megabytes to gigabytes as text: 16384 gives "16", and 7982 gives "7.79".
             myMemoryData.size = Math.Round((double)total_size / 1024, 2).ToString("#0.##");
@@ -445,7 +445,7 @@ namespace EVVELIA
             // For example, 46 and 100 give 4600.
             myCPUData.Turbo_min = (int)Math.Round(turboratio * BClock, 0);
             // minratio is the default value of control 29, not its minimum.
-            myCPUData.Turbo_max = (int)Math.Round(turboratio * minratio);
+            myCPUData.Turbo_max = (int)Math.Round(minratio * BClock);
 
             //抓取 memory speed max 
             if (MonitorControls.Find(x => x.Id == 17) != null)
@@ -494,11 +494,12 @@ namespace EVVELIA
             myMemoryData.current_freq_speed = (int)Convert.ToDouble(mem_speed);
 
             //memory utilization
-            ulong total_memory = MyGarneliaMemory.Capacity - (ulong)ramCounter.NextValue();
+            ulong available = (ulong)ramCounter.NextValue();
+            ulong total_memory = MyGarneliaMemory.Capacity > available ? MyGarneliaMemory.Capacity - available : 0;
             // Both operands are megabytes, and integer division truncates. For example, 16384
-            // total and 6144 available give 10240 used, which is 62%. A Capacity of 0 makes this
-            // division throw.
-            int percentage2 = (int) (100 * total_memory / MyGarneliaMemory.Capacity);
+            // total and 6144 available give 10240 used, which is 62%. With no module counted,
+            // the usage is 0.
+            int percentage2 = total_memory == 0 ? 0 : (int) (100 * total_memory / MyGarneliaMemory.Capacity);
             myMemoryData.Current_usage = percentage2;
         }
 
@@ -563,9 +564,9 @@ namespace EVVELIA
                 if (Global.XTUInfo.TuningControls.Find(a => a.Id == 29) != null)//Ratio1  618
                 {
                     current = Global.XTUInfo.TuningControls.Find(a => a.Id == 29).ActiveValue;
-                    // Registry.GetValue returns null when the key itself is absent. ToString then
-                    // throws, and the catch skips every remaining setting.
-                    value2 = Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "Ratio1", "null").ToString();
+                    // Registry.GetValue returns null when the key itself is absent, which counts
+                    // as missing too.
+                    value2 = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "Ratio1", "null") ?? "null").ToString();
                     if (value2 != "null")
                     {
                         // Parsed with the current culture. A value that does not parse also ends
@@ -578,7 +579,7 @@ namespace EVVELIA
                 if (Global.XTUInfo.TuningControls.Find(a => a.Id == 30) != null)//Ratio2  619
                 {
                     current = Global.XTUInfo.TuningControls.Find(a => a.Id == 30).ActiveValue;
-                    value2 = Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "Ratio2", "null").ToString();
+                    value2 = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "Ratio2", "null") ?? "null").ToString();
                     if (value2 != "null")
                     {
                         registresetting = Convert.ToDecimal(value2);
@@ -588,7 +589,7 @@ namespace EVVELIA
                 if (Global.XTUInfo.TuningControls.Find(a => a.Id == 31) != null)//Ratio3  620
                 {
                     current = Global.XTUInfo.TuningControls.Find(a => a.Id == 31).ActiveValue;
-                    value2 = Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "Ratio3", "null").ToString();
+                    value2 = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "Ratio3", "null") ?? "null").ToString();
                     if (value2 != "null")
                     {
                         registresetting = Convert.ToDecimal(value2);
@@ -598,7 +599,7 @@ namespace EVVELIA
                 if (Global.XTUInfo.TuningControls.Find(a => a.Id == 32) != null)//Ratio4  621
                 {
                     current = Global.XTUInfo.TuningControls.Find(a => a.Id == 32).ActiveValue;
-                    value2 = Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "Ratio4", "null").ToString();
+                    value2 = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "Ratio4", "null") ?? "null").ToString();
                     if (value2 != "null")
                     {
                         registresetting = Convert.ToDecimal(value2);
@@ -608,7 +609,7 @@ namespace EVVELIA
                 if (Global.XTUInfo.TuningControls.Find(a => a.Id == 42) != null)//Ratio5  631
                 {
                     current = Global.XTUInfo.TuningControls.Find(a => a.Id == 42).ActiveValue;
-                    value2 = Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "Ratio5", "null").ToString();
+                    value2 = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "Ratio5", "null") ?? "null").ToString();
                     if (value2 != "null")
                     {
                         registresetting = Convert.ToDecimal(value2);
@@ -618,7 +619,7 @@ namespace EVVELIA
                 if (Global.XTUInfo.TuningControls.Find(a => a.Id == 43) != null)//Ratio6  632
                 {
                     current = Global.XTUInfo.TuningControls.Find(a => a.Id == 43).ActiveValue;
-                    value2 = Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "Ratio6", "null").ToString();
+                    value2 = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "Ratio6", "null") ?? "null").ToString();
                     if (value2 != "null")
                     {
                         registresetting = Convert.ToDecimal(value2);
@@ -628,7 +629,7 @@ namespace EVVELIA
                 if (Global.XTUInfo.TuningControls.Find(a => a.Id == 96) != null)//Ratio7  645
                 {
                     current = Global.XTUInfo.TuningControls.Find(a => a.Id == 96).ActiveValue;
-                    value2 = Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "Ratio7", "null").ToString();
+                    value2 = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "Ratio7", "null") ?? "null").ToString();
                     if (value2 != "null")
                     {
                         registresetting = Convert.ToDecimal(value2);
@@ -638,7 +639,7 @@ namespace EVVELIA
                 if (Global.XTUInfo.TuningControls.Find(a => a.Id == 97) != null)//Ratio8  646
                 {
                     current = Global.XTUInfo.TuningControls.Find(a => a.Id == 97).ActiveValue;
-                    value2 = Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "Ratio8", "null").ToString();
+                    value2 = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "Ratio8", "null") ?? "null").ToString();
                     if (value2 != "null")
                     {
                         registresetting = Convert.ToDecimal(value2);
@@ -649,7 +650,7 @@ namespace EVVELIA
                 if (Global.XTUInfo.TuningControls.Find(a => a.Id == 102) != null)//VR  285
                 {
                     current = Global.XTUInfo.TuningControls.Find(a => a.Id == 102).ActiveValue;
-                    value2 = Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "VR", "null").ToString();
+                    value2 = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "VR", "null") ?? "null").ToString();
                     if (value2 != "null")
                     {
                         registresetting = Convert.ToDecimal(value2);
@@ -677,7 +678,7 @@ namespace EVVELIA
 
                 if (Global.XTUInfo.TuningControls.Find(a => a.Id == 48) != null)//535 PL1
                 {
-                    value2 = Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "PL1", "null").ToString();
+                    value2 = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "PL1", "null") ?? "null").ToString();
                     if (value2 == "null")
                     {
                         current = (decimal)Global.XTUInfo.myCPUData.PL1_Default / 1000;
@@ -693,7 +694,7 @@ namespace EVVELIA
                 }
                 if (Global.XTUInfo.TuningControls.Find(a => a.Id == 66) != null)//537 PL time
                 {
-                    value2 = Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "PLTime", "null").ToString();
+                    value2 = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "PLTime", "null") ?? "null").ToString();
 
                     if (value2 == "null")
                     {
@@ -713,7 +714,7 @@ namespace EVVELIA
                 }
                 if (Global.XTUInfo.TuningControls.Find(a => a.Id == 47) != null)//534 PL2
                 {
-                    value2 = Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "PL2", "null").ToString();
+                    value2 = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\ControlCenter2.0\XTUInfo", "PL2", "null") ?? "null").ToString();
 
                     if (value2 == "null")
                     {

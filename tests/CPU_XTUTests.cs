@@ -37,12 +37,12 @@ namespace Tests
 
             Assert.Equal("Intel(R) Core(TM) i7-10875H CPU @ 2.30GHz", xtu.myCPUData.CPU_NAME);
             Assert.Equal(4600, xtu.myCPUData.Turbo_min);   // ratio 46 x bclock 100
-            Assert.Equal(2346, xtu.myCPUData.Turbo_max);   // ratio 46 x control 29's default 51
+            Assert.Equal(5100, xtu.myCPUData.Turbo_max);   // control 29's default 51 x bclock 100
             Assert.Equal(3200, xtu.myMemoryData.speed_max);
         }
 
         [Fact]
-        public void Init_Memory_CountsFormFactor12_AndFallsBackWithoutMonitor17()
+        public void Init_Memory_CountsFormFactor12_AndFallsBackWithoutMonitor17_OrShowsNoUsageWithoutModules()
         {
             string folder = Path.Combine(Path.GetTempPath(), "machine-no17");
             Directory.CreateDirectory(folder);
@@ -56,6 +56,12 @@ namespace Tests
 
                 Assert.Equal("16", xtu.myMemoryData.size);
                 Assert.Equal(2933, xtu.myMemoryData.speed_max);
+
+                File.Copy(Path.Combine(Machine, "xtu.txt"), Path.Combine(folder, "xtu.txt"), true);
+                File.WriteAllLines(Path.Combine(folder, "Win32_PhysicalMemory.txt"), File.ReadAllLines(Path.Combine(Machine, "Win32_PhysicalMemory.txt")).Where(a => !a.StartsWith("12 ")));
+                xtu = Init();
+                xtu.Read_XTU_INFO();
+                Assert.Equal(0, xtu.myMemoryData.Current_usage);
             }
             finally
             {
