@@ -183,7 +183,7 @@ namespace EVVELIA
         /// <returns></returns>
         private void Read_package_WMI18()
         {
-            uint identifier = 0;
+            uint xmp_voltage = 0;
             // Any failure, including a short buffer or an overflow, abandons the rest of the
             // parse. Fields already set keep their values and the later ones keep their old ones.
             try
@@ -192,14 +192,11 @@ namespace EVVELIA
                 // same path is used for writing.
                 System.Management.ManagementObject WMI_Object = new System.Management.ManagementObject("root\\WMI", "GARNELIA_GET.InstanceName='ACPI\\PNP0C14\\0_0'", null);
                 System.Management.ManagementBaseObject GetXMP = WMI_Object.InvokeMethod("GetXMP", null, null);
-               
-                object XMP_Buffer1 = GetXMP["Data"];
-                byte[] XMP_Buffer = new byte[256];
-                System.Management.ManagementBaseObject XMP_Buffer2 = (System.Management.ManagementBaseObject)GetXMP["Data"];
-                object bytes = XMP_Buffer2.GetPropertyValue("bytes"); //获取 bytes
+
+                System.Management.ManagementBaseObject data = (System.Management.ManagementBaseObject)GetXMP["Data"];
                 // Every multi-byte field is little-endian. The highest index read is 224, so the
                 // returned array needs at least 225 bytes.
-                XMP_Buffer = (Byte[])bytes;                            //赋值
+                byte[] XMP_Buffer = (byte[])data.GetPropertyValue("bytes");
 
                 // 00  01 00 Version
                 myMemoryData.version = (ushort)((XMP_Buffer[1] << 8) + XMP_Buffer[0]);
@@ -251,10 +248,10 @@ namespace EVVELIA
                     myMemoryData.Memory_XMP_Profile[i].tRTP = (ushort)((XMP_Buffer[j + 17] << 8) + XMP_Buffer[j + 16]);
                     myMemoryData.Memory_XMP_Profile[i].tWR = (ushort)((XMP_Buffer[j + 19] << 8) + XMP_Buffer[j + 18]);
                     myMemoryData.Memory_XMP_Profile[i].tWTR = (ushort)((XMP_Buffer[j + 21] << 8) + XMP_Buffer[j + 20]);
-                    identifier = (ushort)((XMP_Buffer[j + 23] << 8) + XMP_Buffer[j + 22]);
+                    xmp_voltage = (ushort)((XMP_Buffer[j + 23] << 8) + XMP_Buffer[j + 22]);
                     // A zero voltage word is replaced by 1200, so tVoltage is never 0.
-                    if (identifier == 0) identifier = 1200;
-                    myMemoryData.Memory_XMP_Profile[i].tVoltage = identifier;
+                    if (xmp_voltage == 0) xmp_voltage = 1200;
+                    myMemoryData.Memory_XMP_Profile[i].tVoltage = xmp_voltage;
                 }
 
                 //176:CPU offset
