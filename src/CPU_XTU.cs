@@ -286,7 +286,7 @@ namespace EVVELIA
             {
                 int x = 0;
                 System.Management.ManagementObject WMI_Object = new System.Management.ManagementObject("root\\WMI", "GARNELIA_GET.InstanceName='ACPI\\PNP0C14\\0_0'", null);
-                System.Management.ManagementBaseObject GetXMP = WMI_Object.GetMethodParameters("Package2");
+                System.Management.ManagementBaseObject Package2_Params = WMI_Object.GetMethodParameters("Package2");
                 // Every byte not set below is sent as zero.
                 byte[] XMP_Buffer = new byte[255];
 
@@ -368,10 +368,10 @@ namespace EVVELIA
                 }
 
                 //儲存 特殊部分
-                GetXMP["Bytes"] = XMP_Buffer;
+                Package2_Params["Bytes"] = XMP_Buffer;
                 // The result is not inspected, and any exception is swallowed. The caller cannot
                 // tell whether the firmware accepted the data.
-                System.Management.ManagementBaseObject SaveXMP = WMI_Object.InvokeMethod("Package2", GetXMP, null);
+                WMI_Object.InvokeMethod("Package2", Package2_Params, null);
             }
             catch
             {
