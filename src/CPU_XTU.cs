@@ -394,10 +394,10 @@ namespace EVVELIA
                     // capacity or speed.
                     if ((ushort)mo["FormFactor"] == 12)  //Physical Memory Form Factor
                     {
-                        ulong size_1 = (ulong)mo["Capacity"];
+                        ulong module_size = (ulong)mo["Capacity"];
                         // Bytes to megabytes: 8589934592 / 1048576 = 8192.
-                        size_1 = size_1 / 1048576;
-                        total_size = total_size + size_1;
+                        module_size = module_size / 1048576;
+                        total_size = total_size + module_size;
 
                         // With several modules, the manufacturer of the last counted one is kept.
                         MyGarneliaMemory.Manufacturer = (string)mo["Manufacturer"]; //厂房                         
@@ -411,7 +411,7 @@ namespace EVVELIA
             {
             }
             // Stays 0 when no module counts, and Read_XTU_INFO then shows a usage of 0.
-            MyGarneliaMemory.Capacity = (total_size);
+            MyGarneliaMemory.Capacity = total_size;
             // Megabytes to gigabytes as text: 16384 gives "16", and 7982 gives "7.79".
             myMemoryData.size = Math.Round((double)total_size / 1024, 2).ToString("#0.##");
     
@@ -420,7 +420,7 @@ namespace EVVELIA
         private void Get_First_INFO()
         {
             // Each value stays 0 when its control is absent, so the products below become 0.
-            decimal turboratio = 0, BClock=0, maxratio = 0, minratio = 0, defaultratio = 0; //倍頻/Turbo Boost Max
+            decimal turboratio = 0, BClock=0, maxratio = 0, defaultratio = 0, activeratio = 0; //倍頻/Turbo Boost Max
 
             //先抓cpu info  倍頻
             if (TuningControls.Find(x => x.Id == 0) != null)
@@ -435,21 +435,18 @@ namespace EVVELIA
             if (TuningControls.Find(x => x.Id == 29) != null)
             {
                 maxratio = Convert.ToInt16(TuningControls.Find(x => x.Id == 29).GetMaxPossibleValue());
-                minratio = Convert.ToInt16(TuningControls.Find(x => x.Id == 29).DefaultValue);
-                defaultratio = Convert.ToInt16(TuningControls.Find(x => x.Id == 29).ActiveValue);
+                defaultratio = Convert.ToInt16(TuningControls.Find(x => x.Id == 29).DefaultValue);
+                activeratio = Convert.ToInt16(TuningControls.Find(x => x.Id == 29).ActiveValue);
             }
 
             // For example, 46 and 100 give 4600.
             myCPUData.Turbo_min = (int)Math.Round(turboratio * BClock, 0);
-            // minratio is the default value of control 29, not its minimum.
-            myCPUData.Turbo_max = (int)Math.Round(minratio * BClock);
+            myCPUData.Turbo_max = (int)Math.Round(defaultratio * BClock);
 
             //抓取 memory speed max 
             if (MonitorControls.Find(x => x.Id == 17) != null)
             {
-
-                Decimal maxspeed = MonitorControls.Find(x => x.Id == 17).Maximum;
-                myMemoryData.speed_max = (int)maxspeed;
+                myMemoryData.speed_max = (int)MonitorControls.Find(x => x.Id == 17).Maximum;
             }
             else
             {
