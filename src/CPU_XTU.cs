@@ -463,38 +463,36 @@ namespace EVVELIA
         {
             //cpu speed
 
-            decimal current_freq = Convert.ToDecimal(monitor.GetMonitorValue(5));
-            string cpu_speed = Math.Round(current_freq, 2).ToString("#0.###");
+            decimal monitor_value = Convert.ToDecimal(monitor.GetMonitorValue(5));
+            string cpu_speed = Math.Round(monitor_value, 2).ToString("#0.###");
             // Rounded to 2 places, then scaled by 1000. For example, 3.456 becomes "3.46", which
             // becomes 3460. The text round trip uses the current culture both ways.
             myCPUData.Current_freq_speed = (int)(Convert.ToDouble(cpu_speed) * 1000);
 
             ////cpu Voltage
-            current_freq = Convert.ToDecimal(monitor.GetMonitorValue(2768240644));
+            monitor_value = Convert.ToDecimal(monitor.GetMonitorValue(2768240644));
             // Four decimal places with trailing zeros dropped. For example, 1.23456 becomes
             // "1.2346".
-            myCPUData.Current_voltage = Math.Round(current_freq, 4).ToString("#0.#####");
+            myCPUData.Current_voltage = Math.Round(monitor_value, 4).ToString("#0.#####");
 
             //cpu utilization
             string cpuPercentage = Convert.ToInt32(cpuCounter.NextValue()).ToString();
-            string percentage = cpuPercentage;
             // Rounded to a whole percent. The first call after start-up reads 0.
             myCPUData.Current_usage =  Convert.ToInt16(cpuPercentage);
 
             //memory speed  speed才是真正的頻率  clock只能看出頻率
-            current_freq = Convert.ToDecimal(monitor.GetMonitorValue(17));
-            string mem_speed = Math.Round(current_freq, 0).ToString("#0.###");
+            monitor_value = Convert.ToDecimal(monitor.GetMonitorValue(17));
+            string mem_speed = Math.Round(monitor_value, 0).ToString("#0.###");
             // Rounded to a whole number before the cast.
             myMemoryData.current_freq_speed = (int)Convert.ToDouble(mem_speed);
 
             //memory utilization
             ulong available = (ulong)ramCounter.NextValue();
-            ulong total_memory = MyGarneliaMemory.Capacity > available ? MyGarneliaMemory.Capacity - available : 0;
+            ulong used_memory = MyGarneliaMemory.Capacity > available ? MyGarneliaMemory.Capacity - available : 0;
             // Both operands are megabytes, and integer division truncates. For example, 16384
             // total and 6144 available give 10240 used, which is 62%. With no module counted,
             // the usage is 0.
-            int percentage2 = total_memory == 0 ? 0 : (int) (100 * total_memory / MyGarneliaMemory.Capacity);
-            myMemoryData.Current_usage = percentage2;
+            myMemoryData.Current_usage = used_memory == 0 ? 0 : (int) (100 * used_memory / MyGarneliaMemory.Capacity);
         }
 
         /// <summary>
