@@ -498,7 +498,8 @@ namespace EVVELIA
         /// <summary>
         /// XTU SetTune()
         /// </summary>
-        /// <param name="Data"></param>
+        /// <param name="ID"></param>
+        /// <param name="value"></param>
         /// <returns></returns>
         public bool Write_XTU(uint ID, decimal value)
         {
@@ -506,8 +507,7 @@ namespace EVVELIA
             // The ID must be in TuningControls, or Find returns null and this line throws. The
             // value read here is overwritten by Tune's out parameter and never returned.
             rebootRequired = TuningControls.Find(x => x.Id == ID).RequiresReboot;
-            bool v=SetTuning.Tune(ID, value, out rebootRequired);
-            return v;      
+            return SetTuning.Tune(ID, value, out rebootRequired);
         }
 
         /// <summary>
@@ -517,18 +517,17 @@ namespace EVVELIA
         public int GetCPU_Voltage_Offset()
         {
             // Same precondition: control 34 must be present. The cast truncates toward zero.
-            Decimal x= TuningControls.Find(y => y.Id == 34).ActiveValue;
-            return (int)x;
+            return (int)TuningControls.Find(y => y.Id == 34).ActiveValue;
         }
 
         /// <summary>
         /// performance/default
         /// </summary>
-        /// <param name="data"></param>
-        public void SetCPU_SituationalMode(ModeType CurrentMode2)
+        /// <param name="mode"></param>
+        public void SetCPU_SituationalMode(ModeType mode)
         {
             // Every mode other than performance loads the default values.
-            if (CurrentMode2 == ModeType.performance)
+            if (mode == ModeType.performance)
             {
                 Load_CPUOC_performance();
             }
@@ -655,7 +654,7 @@ namespace EVVELIA
                     current = Global.XTUInfo.TuningControls.Find(a => a.Id == 34).ActiveValue;
                     // Voltage offset and override come from Global.features, not from the
                     // registry.
-                    registresetting = (decimal)Global.features.Voltage_Offset;
+                    registresetting = Global.features.Voltage_Offset;
 
                     if (current != registresetting) { Write_XTU(34, registresetting); x = x + "voltage offset=" + registresetting + "\n"; }
                 }
